@@ -98,13 +98,13 @@ namespace Talrafen.Util.SMIE
             {
                 ret = this.getPostDataFor주문번호로조회();
             }
-            else if (cond.검색할주문상태 == 주문검색조건.주문상태.신규주문 || cond.검색할주문상태 == 주문검색조건.주문상태.주문확인 || cond.검색할주문상태 == 주문검색조건.주문상태.발송지연 || cond.검색할주문상태 == 주문검색조건.주문상태.배송중 || cond.검색할주문상태 == 주문검색조건.주문상태.배송완료)
+            else if (cond.검색할주문상태 == 주문검색조건.주문상태.신규주문 || cond.검색할주문상태 == 주문검색조건.주문상태.주문확인 || cond.검색할주문상태 == 주문검색조건.주문상태.발송지연 || cond.검색할주문상태 == 주문검색조건.주문상태.배송중 || cond.검색할주문상태 == 주문검색조건.주문상태.배송완료 || cond.검색할주문상태 == 주문검색조건.주문상태.입금대기)
             {
                 ret = this.getPostDataFor일반주문조회();
             }
             else
             {
-                // This is reached when there is no keyword and the status is outside the five
+                // This is reached when there is no keyword and the status is outside the six
                 // statuses above.
                 throw new Exception("지원하지 않는 검색조건입니다.");
             }
@@ -260,6 +260,12 @@ namespace Talrafen.Util.SMIE
                 case 주문검색조건.주문상태.배송완료:
                     summaryinfo_type = "";
                     orderstatus = "DELIVERED";
+                    detailedorderstatus = "";
+                    break;
+
+                case 주문검색조건.주문상태.입금대기:
+                    summaryinfo_type = "";
+                    orderstatus = "PAYMENT_WAITING";
                     detailedorderstatus = "";
                     break;
 

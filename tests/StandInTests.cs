@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using NPOI.HSSF.UserModel;
 using Talrafen.Contracts.Entities;
 using Talrafen.Contracts.Entities.Enums;
+using Talrafen.Contracts.Excel;
 using Talrafen.Contracts.SMIE;
 using Talrafen.Util;
 using Talrafen.Util.SMIE;
@@ -132,6 +135,31 @@ namespace Tests
             Assert.Equal(주문상품포함형태.추가.ToString(), 주문.OrdProds.Single().구분);
             Assert.Equal(DateTime.Today.AddDays(-4), 주문.주문일자.Date);
             Assert.NotNull(주문.발주확인일);
+        }
+
+        [Fact]
+        public void 발주서다운로드는_발주건과_입금대기건을_저장한다()
+        {
+            Dependency.Register<IExcel생성기>(new NPOIExcel생성기());
+            var storeFarm = 로그인();
+            string file = storeFarm.발주서다운로드().Single();
+            try
+            {
+                Assert.Equal(Path.Combine(new 프로그램환경설정().발주서자동저장폴더, "테스트몰_발주서_"), file.Substring(0, file.Length - 19));
+                HSSFWorkbook workbook;
+                using (var stream = File.OpenRead(file))
+                    workbook = new HSSFWorkbook(stream);
+                var sheet = workbook.GetSheet("발송처리");
+                Assert.Equal("상품주문번호", sheet.GetRow(storeFarm.발주서제목행 - 1).GetCell(1).StringCellValue);
+                Assert.Equal(new[] { "2026120110002", "2026120110003", "2026120110004" },
+                    Enumerable.Range(storeFarm.발주서제목행, sheet.LastRowNum).Select(i => sheet.GetRow(i).GetCell(1).StringCellValue));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+
+            Assert.Equal("2026120110004", storeFarm.주문조회(new 주문검색조건 { 검색할주문상태 = 주문상태.입금대기 }).Single().순번);
         }
 
         [Fact]
