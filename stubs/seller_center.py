@@ -271,7 +271,7 @@ class Handler(http.server.BaseHTTPRequestHandler):
             return self.answer(200, place_order(store, form))
         if method == 'POST' and path.startswith('/o/claim/cancel/operation/') and path.endswith('/refund'):
             return self.answer(200, refund(store, path.split('/')[-2]))
-        if method == 'GET' and path.endswith('/summary') or path == '/o/sale/delivery/summary/dispatch':
+        if method == 'GET' and (path.endswith('/summary') or path == '/o/sale/delivery/summary/dispatch'):
             return self.answer(200, summary(store, path))
         if (method, path) == ('GET', '/api/dashboards/inquiries'):
             return self.answer(200, store['inquiries'])
