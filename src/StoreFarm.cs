@@ -946,7 +946,8 @@ namespace Talrafen.Util.SMIE
 		}
 		/// <summary>
 		/// Static, so it is shared by every instance in the process. It holds one lock object per
-		/// login ID, so logins for the same account run one at a time.
+		/// login ID, so logins for the same account run one at a time. It is itself locked while
+		/// the lock object for an ID is looked up or added.
 		/// </summary>
 		private static Dictionary<string, object> 스토어팜아이디잠금사전 = new Dictionary<string, object>();
 
@@ -1028,9 +1029,9 @@ namespace Talrafen.Util.SMIE
 				autoFillCmd.AppendFormat("var _id = document.evaluate('{0}', document, null, XPathResult.FIRST_ORDERED_NODE_TYPE, null).singleNodeValue; \r\n", 판매처.사이트.아이디요소);
 				autoFillCmd.AppendFormat("var _pw = document.evaluate('{0}', document, null, XPathResult.FIRST_ORDERED_NODE_TYPE, null).singleNodeValue; \r\n", 판매처.사이트.비밀번호요소);
 				autoFillCmd.AppendFormat("var _btn = document.evaluate('{0}', document, null, XPathResult.FIRST_ORDERED_NODE_TYPE, null).singleNodeValue; \r\n", 판매처.사이트.로그인버튼요소);
-				// Single quotes in the credentials are escaped because the values go inside
-				// single-quoted script strings.
-				autoFillCmd.AppendFormat("_id.value = '{0}'; _pw.value = '{1}'; \r\n", 판매처.아이디.Replace("'", "\\'"), 판매처.비밀번호.Replace("'", "\\'"));
+				// Backslashes, then single quotes, in the credentials are escaped because the
+				// values go inside single-quoted script strings.
+				autoFillCmd.AppendFormat("_id.value = '{0}'; _pw.value = '{1}'; \r\n", 판매처.아이디.Replace("\\", "\\\\").Replace("'", "\\'"), 판매처.비밀번호.Replace("\\", "\\\\").Replace("'", "\\'"));
 				// Fires input and change events so that the page's framework picks up values that
 				// were set directly.
 				autoFillCmd.AppendLine("if($) { $(_id).trigger('input').trigger('change'); $(_pw).trigger('input').trigger('change'); }");
@@ -1048,7 +1049,7 @@ namespace Talrafen.Util.SMIE
 				string Scrp_isLoginPage = "return ($ != undefined && typeof(window.RSAKey) === 'function')";
 				autoActions.Add(new BrowserWaitForScriptIsTrue() { ScriptToWait = Scrp_isLoginPage });
 				StringBuilder autoFillCmd = new StringBuilder();
-				autoFillCmd.AppendFormat("$('id').value = '{0}'; $('pw').value = '{1}'; \r\n", 판매처.아이디.Replace("'", "\\'"), 판매처.비밀번호.Replace("'", "\\'"));
+				autoFillCmd.AppendFormat("$('id').value = '{0}'; $('pw').value = '{1}'; \r\n", 판매처.아이디.Replace("\\", "\\\\").Replace("'", "\\'"), 판매처.비밀번호.Replace("\\", "\\\\").Replace("'", "\\'"));
 				autoFillCmd.AppendLine("var _btn = document.evaluate('//*[@id=\"frmNIDLogin\"]/fieldset/input[@type=\"submit\"]', document, null, XPathResult.FIRST_ORDERED_NODE_TYPE, null).singleNodeValue;");
 				autoFillCmd.AppendLine("_btn.click();");
 				autoActions.Add(new BrowserScriptInjection() { ScriptToInject = autoFillCmd.ToString(), SkipWaiting = true });
@@ -1098,9 +1099,14 @@ namespace Talrafen.Util.SMIE
 			try
 			{
 				string lockKey = _mall.아이디 ?? "";
-				if (!스토어팜아이디잠금사전.ContainsKey(lockKey))
-					스토어팜아이디잠금사전[lockKey] = new object();
-				lock (스토어팜아이디잠금사전[lockKey])
+				object 아이디잠금;
+				lock (스토어팜아이디잠금사전)
+				{
+					if (!스토어팜아이디잠금사전.ContainsKey(lockKey))
+						스토어팜아이디잠금사전[lockKey] = new object();
+					아이디잠금 = 스토어팜아이디잠금사전[lockKey];
+				}
+				lock (아이디잠금)
 				{
 					if (this.로그인계정종류 == 계정종류.StoreFarm)
 					{
