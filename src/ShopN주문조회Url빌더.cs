@@ -24,7 +24,7 @@ namespace Talrafen.Util.SMIE
         // ==============================================================================
         private static readonly string cstrUrlOrderListRequest = "https://sell.smartstore.naver.com/o/n/sale/delivery/json";
         private static readonly string cstrUrlCancelListRequest = "https://sell.smartstore.naver.com/o/claim/cancel/json";
-        private Talrafen.Contracts.SMIE.주문검색조건 cond;
+        private 주문검색조건 cond;
         private static readonly int[] allowedPageSize = new int[] { 50, 100, 200, 300, 400, 500 };
         private int pageSize;
 
@@ -121,9 +121,8 @@ namespace Talrafen.Util.SMIE
                            select string.Format("{0}={1}",
                                HttpUtility.UrlEncode(key),
                                HttpUtility.UrlEncode(value));
-            var ret = out_list.ToArray();
 
-            return string.Join("&", ret);
+            return string.Join("&", out_list);
         }
 
         /// <summary>
@@ -183,7 +182,7 @@ namespace Talrafen.Util.SMIE
             var queryArgs = new NameValueCollection();
             DateTime? st = cond.시작일;
             DateTime? end = cond.끝일;
-            Talrafen.Contracts.SMIE.주문검색조건.검색일기준 기준 = cond.검색일자기준;
+            주문검색조건.검색일기준 기준 = cond.검색일자기준;
 
             // 필드에 주문상태 넣기
             string summaryinfo_type, orderstatus, detailedorderstatus;
@@ -270,7 +269,7 @@ namespace Talrafen.Util.SMIE
                     break;
 
                 default:
-                    throw new Exception($"잘못된 주문상태 검색조건");
+                    throw new Exception("잘못된 주문상태 검색조건");
             }
 
 
@@ -402,7 +401,7 @@ namespace Talrafen.Util.SMIE
             return new NameValueCollection
             {
                 { "sort.type", "RECENTLY_ORDER_YMDT" },
-                { "rowPerPageType", string.Format($"ROW_CNT_{this.RowsPerPage}") },
+                { "rowPerPageType", $"ROW_CNT_{this.RowsPerPage}" },
                 { "paging.current", PageNo.ToString() },
                 { "paging.rowsPerPage", RowsPerPage.ToString() },
                 { "sort.direction", "ASC" }
