@@ -258,9 +258,9 @@ namespace Talrafen.Util.SMIE
 				case 발주서상품유형.추가구성:
 					if (!string.IsNullOrEmpty(frstItem.정규화옵션JSON))
 					{
-						JObject jviation = JObject.Parse(frstItem.정규화옵션JSON);
+						JObject jStd = JObject.Parse(frstItem.정규화옵션JSON);
 						// An add-on with no JSON gives an empty choice text.
-						선택사항Text.Append((string)jviation["옵션목록"][0]["옵션내용"]);
+						선택사항Text.Append((string)jStd["옵션목록"][0]["옵션내용"]);
 					}
 					break;
 				case 발주서상품유형.단일상품:
@@ -940,8 +940,8 @@ namespace Talrafen.Util.SMIE
 			{
 				// Login state is judged only by a non-blank NSI cookie for the base URL. No
 				// request is sent to check it.
-				Cookie nidAUTH = httpRequest.CookieContainer.GetCookies(new Uri(cstrUrlBase))["NSI"];
-				return (nidAUTH != null && !string.IsNullOrWhiteSpace(nidAUTH.Value));
+				Cookie nsiCookie = httpRequest.CookieContainer.GetCookies(new Uri(cstrUrlBase))["NSI"];
+				return (nsiCookie != null && !string.IsNullOrWhiteSpace(nsiCookie.Value));
 			}
 		}
 		/// <summary>
@@ -1246,9 +1246,7 @@ namespace Talrafen.Util.SMIE
 		}
 		private string getReplaceUrl(string resultText)
 		{
-			// Reads httpRequest.ResultText, not the argument. The two are the same text at every
-			// call shown.
-			Match m = Regex.Match(httpRequest.ResultText, @"location\.replace\(""(http.+?)""\)", RegexOptions.IgnoreCase);
+			Match m = Regex.Match(resultText, @"location\.replace\(""(http.+?)""\)", RegexOptions.IgnoreCase);
 			if (!m.Success)
 				throw new ApplicationException("스토어팜 로그인에 실패했습니다.\r\n아이디와 패스워드를 다시 한번 확인해 주세요.\r\n(No redirection url)");
 			return m.Groups[1].Value;
@@ -1308,29 +1306,29 @@ namespace Talrafen.Util.SMIE
 				id_enc = jsEngine.Evaluate<string>(string.Format("rsa.encrypt(getLenChar('{0}') + '{0}' + getLenChar('{1}') + '{1}' + getLenChar('{2}') + '{2}')", key_name, jsId, jsPw));
 			}
 
-			NameValueCollection a = HttpUtility.ParseQueryString(string.Empty);
-			a.Add("enctp", "1");
-			a.Add("encpw", id_enc);
-			a.Add("encnm", keyhex_name);
-			a.Add("svctype", "0");
-			a.Add("svc", "");
-			a.Add("viewtype", "0");
-			a.Add("locale", "ko_KR");
-			a.Add("postDataKey", "");
-			a.Add("smart_LEVEL", "1");
-			a.Add("logintp", "");
-			a.Add("url", cstrUrlLoginNaverIdCallbackUrl);
-			a.Add("localechange", "");
-			a.Add("theme_mode", "");
-			a.Add("ls", "");
-			a.Add("pre_id", "");
-			a.Add("resp", "");
-			a.Add("exp", "");
-			a.Add("ru", "");
-			a.Add("id", "");
+			NameValueCollection postData = HttpUtility.ParseQueryString(string.Empty);
+			postData.Add("enctp", "1");
+			postData.Add("encpw", id_enc);
+			postData.Add("encnm", keyhex_name);
+			postData.Add("svctype", "0");
+			postData.Add("svc", "");
+			postData.Add("viewtype", "0");
+			postData.Add("locale", "ko_KR");
+			postData.Add("postDataKey", "");
+			postData.Add("smart_LEVEL", "1");
+			postData.Add("logintp", "");
+			postData.Add("url", cstrUrlLoginNaverIdCallbackUrl);
+			postData.Add("localechange", "");
+			postData.Add("theme_mode", "");
+			postData.Add("ls", "");
+			postData.Add("pre_id", "");
+			postData.Add("resp", "");
+			postData.Add("exp", "");
+			postData.Add("ru", "");
+			postData.Add("id", "");
 			// The field name includes a tab character and is sent as it stands.
-			a.Add("pw\t", "");
-			return a.ToUrlEncodedString();
+			postData.Add("pw\t", "");
+			return postData.ToUrlEncodedString();
 		}
 		private NameValueCollection GetLoginPostData()
 		{
