@@ -311,7 +311,6 @@ namespace Talrafen.Util.SMIE
 				string strProdClass = (string)row["OPRODUCT_ORDER_PRODUCT_PRODUCT_CLASS"];
 				#endregion
 
-				item = new 주문원본();
 				item.OrdProds = new HashSet<주문원본상품>();
 
 				#region 주문정보 tryGet
@@ -455,7 +454,6 @@ namespace Talrafen.Util.SMIE
 				string strProdClass = (string)row["PRODUCT_ORDER_PRODUCT_PRODUCT_CLASS"];
 				#endregion
 
-				item = new 주문원본();
 				item.OrdProds = new HashSet<주문원본상품>();
 
 				#region 주문정보 tryGet
@@ -1431,7 +1429,7 @@ namespace Talrafen.Util.SMIE
 				Thread.Sleep(1000);
 			}
 
-			// Empty JSON arrays become null before parsing. If dispatchForms is empty, the cast
+			// Empty JSON arrays become null before parsing. If dispatchForms is empty, the lookup
 			// below then fails inside the try, and the text-based result is kept.
 			resultText = Regex.Replace(resultText, @"\[([\r\n\t ]*?)\]", @"null", RegexOptions.Singleline);
 
@@ -1442,7 +1440,7 @@ namespace Talrafen.Util.SMIE
 			{
 				JObject jobj = JObject.Parse(resultText);
 				isSuccess = (bool)jobj["bSuccess"];
-				JObject fMsg = (JObject)((JArray)((JObject)jobj["htReturnValue"])["dispatchForms"])[0];
+				JToken fMsg = jobj["htReturnValue"]["dispatchForms"][0];
 				string code = (string)fMsg["firstResultMessage"]["messageCode"];
 				string fieldName = (string)fMsg["firstResultMessage"]["fieldName"];
 				// Already dispatched is reported as a failure, so the caller sees it and can tell
@@ -1715,7 +1713,7 @@ namespace Talrafen.Util.SMIE
 							lstContent.Add(jobj);
 					}
 				}
-				if (content == null || content.Count < 500)
+				if (content == null || content.Count < urlb.RowsPerPage)
 					break;
 				urlb.PageNo++;
 			}
@@ -1778,7 +1776,7 @@ namespace Talrafen.Util.SMIE
 			httpRequest.POST(targetUrl, targetData);
 			JObject jresult = JObject.Parse(httpRequest.ResultText);
 			bool isSuccess = (bool)jresult["bSuccess"];
-			string strMsg = (string)((JObject)((JArray)((JObject)jresult["htReturnValue"])["results"])[0])["message"];
+			string strMsg = (string)jresult["htReturnValue"]["results"][0]["message"];
 			if (!isSuccess)
 			{
 				throw new ApplicationException(strMsg);
