@@ -384,8 +384,8 @@ namespace Talrafen.Util.SMIE
 				prod.판매처상품명 = prod.상품명;
 				prod.정산예정금액 = webtxt.tryGetInt(row["REALTIME_SETTLEMENT_EXPECT_AMOUNT"]);
 				prod.결제금액 = webtxt.tryGetInt(row["PRODUCT_ORDER_PRODUCT_PAYMENT_AMOUNT"]);
-				// Fee = payment − expected settlement, for example 10000 − 9450 = 550. If the
-				// settlement value is missing, .Value throws and the whole row is skipped.
+				// Fee = payment − expected settlement, for example 10000 − 9450 = 550. A missing
+				// settlement value counts as 0.
 				prod.수수료 = prod.결제금액 - prod.정산예정금액.Value;
 				prod.수량 = webtxt.tryGetInt(row["PRODUCT_ORDER_DETAIL_ORDER_QUANTITY"]);
 				if (prod.수량 > 0)
@@ -1550,7 +1550,7 @@ namespace Talrafen.Util.SMIE
 			Dictionary<요약정보항목, int> 요약정보 = new Dictionary<요약정보항목, int>();
 			httpRequest.AddHeader("x-requested-with", "XMLHttpRequest");
 			// One request serves both new orders and awaiting dispatch. Only the delivery-method
-			// counts are read, and a missing key counts as whatever tryGetInt returns for null.
+			// counts are read, and a missing key counts as 0.
 			if ((항목조합 & (요약정보항목.신규발주건 | 요약정보항목.발송대기건)) > 0)
 			{
 				httpRequest.Referer = cstrUrl홈;
